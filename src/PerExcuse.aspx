@@ -1,5 +1,6 @@
 <%@ Page Language="C#" %>
 <html>
+<head><meta charset="utf-8" /></head>
 <body>
     <form id="form1" runat="server">
         <asp:GridView ID="GridView1" runat="server" DataSourceID="ObjectDataSource1" AllowPaging="True" PageSize="10" AutoGenerateColumns="False">
