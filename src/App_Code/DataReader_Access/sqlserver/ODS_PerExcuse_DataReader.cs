@@ -137,8 +137,8 @@ public class ODS_PerExcuse_DataReader
 
         Common_Func cdBiz = new Common_Func();
 
-        string storedProcedure = "";
         string sql_str = "";
+        string sql_where = "";
         
         SqlConnection objConnection = new SqlConnection(Sql_ConnString);
 
@@ -147,30 +147,30 @@ public class ODS_PerExcuse_DataReader
         //完成分頁資料擷取後再刪除暫存資料表以釋放空間並依指定條件重新排序
         if (set_ClockDate != "19110101")
         {
-            sql_str = "";
-            sql_str = sql_str + " ( c.BeginDate = '" + Convert.ToInt32(set_ClockDate) + "' ) ";
+            sql_where = "";
+            sql_where = sql_where + " ( c.BeginDate = '" + Convert.ToInt32(set_ClockDate) + "' ) ";
 
-            storedProcedure = "SELECT IDENTITY(int, 1, 1) AS RowNumber, c.Flag,c.BillNO,c.RowNo,c.PersonID,c.ExcuseClsId,c.BeginDate,c.BeginTime,";
-            storedProcedure += "c.EndDate,c.EndTime,c.ExcuseCount INTO #temp1 ";
+            sql_str = "SELECT IDENTITY(int, 1, 1) AS RowNumber, c.Flag,c.BillNO,c.RowNo,c.PersonID,c.ExcuseClsId,c.BeginDate,c.BeginTime,";
+            sql_str += "c.EndDate,c.EndTime,c.ExcuseCount INTO #temp1 ";
             
             //一般人只拿自己的請假單
             if ((mg_id != "Admin") && (mg_id != "Oper"))
             {
-                storedProcedure += " From PerExcuse c where ( c.PersonID = @mg_id and c.ExcuseClsID = 'A' ) and ";
+                sql_str += " From PerExcuse c where ( c.PersonID = @mg_id and c.ExcuseClsID = 'A' ) and ";
             }
             else
             {
-                storedProcedure += " From PerExcuse c where  ( c.ExcuseClsID = 'A' ) and ";
+                sql_str += " From PerExcuse c where  ( c.ExcuseClsID = 'A' ) and ";
             }
 
-            storedProcedure += sql_str;
-            storedProcedure += " ORDER BY c.BeginDate DESC ;";
-            storedProcedure += " SELECT Count(*) from #temp1; ";
-            storedProcedure += " DROP TABLE #temp1 ";
+            sql_str += sql_where;
+            sql_str += " ORDER BY c.BeginDate DESC ;";
+            sql_str += " SELECT Count(*) from #temp1; ";
+            sql_str += " DROP TABLE #temp1 ";
             
             SqlCommand objCommand = new SqlCommand();
             objCommand.Connection = objConnection;
-            objCommand.CommandText = storedProcedure;
+            objCommand.CommandText = sql_str;
             objCommand.Parameters.AddWithValue("mg_id", mg_id);
            
             objConnection.Open();
@@ -195,27 +195,27 @@ public class ODS_PerExcuse_DataReader
             // 整段起迄日期
             int sEndDate = Convert.ToInt32(cdBiz.Date_2_Int(System.DateTime.Now));
 
-            storedProcedure = "SELECT IDENTITY(int, 1, 1) AS RowNumber, c.Flag,c.BillNO,c.RowNo,c.PersonID,c.ExcuseClsId,c.BeginDate,c.BeginTime,";
-            storedProcedure += "c.EndDate,c.EndTime,c.ExcuseCount INTO #temp1 ";
+            sql_str = "SELECT IDENTITY(int, 1, 1) AS RowNumber, c.Flag,c.BillNO,c.RowNo,c.PersonID,c.ExcuseClsId,c.BeginDate,c.BeginTime,";
+            sql_str += "c.EndDate,c.EndTime,c.ExcuseCount INTO #temp1 ";
             
             //一般人只拿自己的請假單
             if ((mg_id != "Admin") && (mg_id != "Oper"))
             {
-                storedProcedure += " From PerExcuse c where ( c.PersonID = @mg_id and c.ExcuseClsID = 'A' ) and ";
+                sql_str += " From PerExcuse c where ( c.PersonID = @mg_id and c.ExcuseClsID = 'A' ) and ";
             }
             else
             {
-                storedProcedure += " From PerExcuse c where  ( c.ExcuseClsID = 'A' ) and ";
+                sql_str += " From PerExcuse c where  ( c.ExcuseClsID = 'A' ) and ";
             }
 
-            storedProcedure += "( c.BeginDate between @Sdate and @Edate ) ";
-            storedProcedure += " ORDER BY c.BeginDate DESC ;";
-            storedProcedure += " SELECT Count(*)  from #temp1; ";
-            storedProcedure += " DROP TABLE #temp1 ";
+            sql_str += "( c.BeginDate between @Sdate and @Edate ) ";
+            sql_str += " ORDER BY c.BeginDate DESC ;";
+            sql_str += " SELECT Count(*)  from #temp1; ";
+            sql_str += " DROP TABLE #temp1 ";
             
             SqlCommand objCommand = new SqlCommand();
             objCommand.Connection = objConnection;
-            objCommand.CommandText = storedProcedure;
+            objCommand.CommandText = sql_str;
             objCommand.Parameters.AddWithValue("mg_id", mg_id);
             objCommand.Parameters.AddWithValue("Sdate", sBeginDate);
             objCommand.Parameters.AddWithValue("Edate", sEndDate);
