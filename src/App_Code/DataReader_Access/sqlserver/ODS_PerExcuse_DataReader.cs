@@ -81,16 +81,14 @@ public class ODS_PerExcuse_DataReader
         }
         else
         {
-            DateTime iNow = new DateTime();
-
             //取得學年度起始日期
-            iNow = cdBiz.Get_SchoolYear();
+            DateTime iSchoolYear = cdBiz.Get_SchoolYear();
             
             // 也就是 int yyyyMMdd
-            int sBeginDate = Convert.ToInt32(cdBiz.Date_2_Int(iNow));
+            int sBeginDate = cdBiz.Date_2_Int(iSchoolYear);
 
             // 整段起迄日期
-            int sEndDate = Convert.ToInt32(cdBiz.Date_2_Int(System.DateTime.Now));
+            int sEndDate = cdBiz.Date_2_Int(System.DateTime.Now);
             
             sql_str = "SELECT IDENTITY(int, 1, 1) AS RowNumber, c.Flag,c.BillNO,c.RowNo,c.PersonID,c.ExcuseClsID,c.BeginDate,c.BeginTime,";
             sql_str +="c.EndDate,c.EndTime,c.ExcuseCount INTO #temp1 ";
@@ -184,16 +182,14 @@ public class ODS_PerExcuse_DataReader
         }
         else
         {
-            DateTime iNow = new DateTime();
-
             //取得學年度起始日期
-            iNow = cdBiz.Get_SchoolYear();
+            DateTime iSchoolYear = cdBiz.Get_SchoolYear();
             
             // 也就是 int yyyyMMdd
-            int sBeginDate = Convert.ToInt32(cdBiz.Date_2_Int(iNow));
+            int sBeginDate = cdBiz.Date_2_Int(iSchoolYear);
 
             // 整段起迄日期
-            int sEndDate = Convert.ToInt32(cdBiz.Date_2_Int(System.DateTime.Now));
+            int sEndDate = cdBiz.Date_2_Int(System.DateTime.Now);
 
             sql_str = "SELECT IDENTITY(int, 1, 1) AS RowNumber, c.Flag,c.BillNO,c.RowNo,c.PersonID,c.ExcuseClsId,c.BeginDate,c.BeginTime,";
             sql_str += "c.EndDate,c.EndTime,c.ExcuseCount INTO #temp1 ";
